@@ -314,9 +314,9 @@ namespace Pacman.GameEngine
                 }
                 else if (c is Ghost)
                 {
-                    // Ghosts pass ParkedGhosts tiles only while chasing, which lets chasing ghosts
+                    // Ghosts pass ParkedGhosts tiles only while parked, which lets parked ghosts
                     // leave through an open gate.
-                    if ((this.Tile.Traversability == Traversability.ParkedGhosts && (c as Ghost).GhostState == GhostState.Chasing)
+                    if ((this.Tile.Traversability == Traversability.ParkedGhosts && (c as Ghost).GhostState == GhostState.Parked)
                         || this.Tile.Traversability == Traversability.Anyone)
                     {
                         return true;

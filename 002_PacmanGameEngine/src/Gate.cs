@@ -27,9 +27,7 @@ namespace Pacman.GameEngine
         {
             XmlNode output = WriteBaseToXml(doc, "gate");
             
-            // The traversability is written as "traversable", which Tile.ReadFromXml does not read
-            // back.
-            output.AppendChild(doc.CreateElement("traversable"));
+            output.AppendChild(doc.CreateElement("traversability"));
             output.LastChild.InnerText = ((int)this.Traversability).ToString();
             return output;
         }
@@ -115,7 +113,7 @@ namespace Pacman.GameEngine
                     GateClosedEvent(this, new EventArgs());
                 }
 
-                // Only a fully open gate lets chasing ghosts through; every other state blocks
+                // Only a fully open gate lets parked ghosts through; every other state blocks
                 // everyone.
                 if (_GateState == GateState.Open)
                 {

@@ -183,7 +183,7 @@ namespace Pacman.GameEngine
                 // reservation of fields
                 //
 
-                if (MovingDirection != MovingDirection.None)  // if the ghost is moving, it should reserve the next field
+                if (MovingDirection != MovingDirection.Stopped)  // if the ghost is moving, it should reserve the next field
                 {
                     // The neighbour is reserved only when the move is allowed; when it is blocked
                     // the previous reservation stays.
@@ -267,7 +267,7 @@ namespace Pacman.GameEngine
                 }
             }
             // the parked ghost heads for the gate, passes it and starts hunting
-            else if (GhostState == GhostState.Parking)
+            else if (GhostState == GhostState.Parked)
             {
                 // This needs two centre hits: one sets the flag on the gate, the next, past it,
                 // closes the gate and starts hunting.

@@ -677,14 +677,6 @@ namespace Pacman.GameEngine
     }
 
     /// <summary>
-    /// The handler can set reset through the ref parameter to pass that choice back to the calling
-    /// timer.
-    /// </summary>
-    public delegate void EventTimerDelegate(EventTimer sender, ref bool reset);
-
-
-
-    /// <summary>
     /// Gate states used in <c>Gate</c>. For more info, see <see cref="Pacman.GameEngine.Gate"/>.
     /// </summary>
     public enum GateState { Closed, Opening, Closing, Open }
