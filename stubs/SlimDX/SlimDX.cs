@@ -396,9 +396,9 @@ namespace SlimDX.Direct3D9
         /// </summary>
         public void Draw(Texture texture, Rectangle sourceRectangle, Vector3 center, Vector3 position, Color4 color)
         {
-            Rectangle destination = new Rectangle(
-                (int)((position.X - center.X) * Transform.M11), (int)((position.Y - center.Y) * Transform.M22),
-                (int)(sourceRectangle.Width * Transform.M11), (int)(sourceRectangle.Height * Transform.M22));
+            RectangleF destination = new RectangleF(
+                (position.X - center.X) * Transform.M11, (position.Y - center.Y) * Transform.M22,
+                sourceRectangle.Width * Transform.M11, sourceRectangle.Height * Transform.M22);
             Bitmap image = texture.Image;
             if (color.Alpha == 1 && color.Red == 1 && color.Green == 1 && color.Blue == 1)
             {
@@ -415,7 +415,7 @@ namespace SlimDX.Direct3D9
                     new float[] { 0, 0, color.Blue, 0, 0 },
                     new float[] { 0, 0, 0, color.Alpha, 0 },
                     new float[] { 0, 0, 0, 0, 1 } }));
-                device.Graphics.DrawImage(frame, destination, 0, 0, frame.Width, frame.Height, GraphicsUnit.Pixel, tint);
+                device.Graphics.DrawImage(frame, Rectangle.Round(destination), 0, 0, frame.Width, frame.Height, GraphicsUnit.Pixel, tint);
             }
         }
 
