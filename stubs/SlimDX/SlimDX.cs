@@ -1,7 +1,8 @@
 // Stand-in for SlimDX's Direct3D 9 wrapper, which runs on Windows only and is not served here.
 // It is not a renderer: it holds only the members that the Pacman libraries call, and draws with
-// System.Drawing into a back buffer that Present copies onto the device window, so that what the
-// game draws can be seen. Render states, caps and result watches are accepted and not modelled.
+// System.Drawing into a back buffer that Present copies onto the device window and the controls
+// inside it, so that what the game draws can be seen. Render states, caps and result watches are
+// accepted and not modelled.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -316,6 +317,8 @@ namespace SlimDX.Direct3D9
 
         /// <summary>
         /// Like the default presentation interval, it waits for the next refresh of a 60 Hz display.
+        /// The frame is shown on the device window and on every control inside it, as a fullscreen
+        /// device shows it over the form's child controls.
         /// </summary>
         public void Present()
         {
@@ -323,9 +326,20 @@ namespace SlimDX.Direct3D9
             if (wait > 0) System.Threading.Thread.Sleep(wait);
             refresh.Restart();
             Control window = Control.FromHandle(windowHandle);
-            if (window == null || !window.IsHandleCreated) return;
-            using (Graphics g = window.CreateGraphics())
-                g.DrawImageUnscaled(BackBuffer, 0, 0);
+            if (window != null) PresentOn(window, 0, 0);
+        }
+
+        /// <summary>
+        /// Draws the back buffer on the control with its origin at x, y of the control's client
+        /// area, then on each child at the child's own offset.
+        /// </summary>
+        private void PresentOn(Control control, int x, int y)
+        {
+            if (!control.IsHandleCreated) return;
+            using (Graphics g = control.CreateGraphics())
+                g.DrawImageUnscaled(BackBuffer, x, y);
+            foreach (Control child in control.Controls)
+                PresentOn(child, x - child.Left, y - child.Top);
         }
 
         public void Dispose()
