@@ -344,7 +344,7 @@ namespace Pacman.DirectXFramework
                 _GraphicDevice.SetRenderState(RenderState.SourceBlend, Blend.SourceAlpha);
                 // Alpha blending is on by default for every draw call; these render states are set
                 // only when a device is created, so each rebuild applies them again.
-                _GraphicDevice.SetRenderState(RenderState.DestinationBlend, Blend.DestinationAlpha);
+                _GraphicDevice.SetRenderState(RenderState.DestinationBlend, Blend.InverseSourceAlpha);
 
                 if (!_TargetControl.Visible)
                 {
@@ -358,7 +358,10 @@ namespace Pacman.DirectXFramework
 
                 _Sprite = new Sprite(_GraphicDevice);
                 _Line = new Line(_GraphicDevice);
-                _SystemFont = new SlimDX.Direct3D9.Font(_GraphicDevice, new System.Drawing.Font("system", 20, FontStyle.Regular, GraphicsUnit.Pixel));
+                // The Direct3D font is made from the GDI font's description, so the GDI font is
+                // disposed once it has been created.
+                using (System.Drawing.Font systemFont = new System.Drawing.Font("system", 20, FontStyle.Regular, GraphicsUnit.Pixel))
+                    _SystemFont = new SlimDX.Direct3D9.Font(_GraphicDevice, systemFont);
 
                 // The framerate count restarts with each new device because FreeGraphics resets
                 // this stopwatch.
@@ -444,9 +447,10 @@ namespace Pacman.DirectXFramework
                 vertices[i] = new TransformedColoredVertex(points[i].X, points[i].Y, Z, Color);
 
             _GraphicDevice.VertexFormat = TransformedColoredVertex.Format;
-            // The points are drawn as a triangle strip: n points give n - 2 triangles, so 3 points
-            // make one triangle. With fewer than 3 points the count is zero or negative.
-            _GraphicDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, vertices.Length - 2, vertices);
+            // The points are drawn as a triangle fan around the first point, so a convex outline
+            // is filled: n points give n - 2 triangles, so 3 points make one triangle. With fewer
+            // than 3 points the count is zero or negative.
+            _GraphicDevice.DrawUserPrimitives(PrimitiveType.TriangleFan, vertices.Length - 2, vertices);
         }
 
         public void FillRectangle(System.Drawing.Rectangle rect, System.Drawing.Color color, float Z)

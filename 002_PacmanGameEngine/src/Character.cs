@@ -56,7 +56,8 @@ namespace Pacman.GameEngine
             }
             if (!ImageSize.HasValue)
             {
-                this.ImageSize = new Size(graphicLibrary[ResName].GetSurfaceLevel(0).Description.Width, graphicLibrary[ResName].GetSurfaceLevel(0).Description.Height);
+                using (Surface surface = graphicLibrary[ResName].GetSurfaceLevel(0))
+                    this.ImageSize = new Size(surface.Description.Width, surface.Description.Height);
             }
             if (!NumberOfFrames.HasValue)
             {

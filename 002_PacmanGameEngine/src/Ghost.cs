@@ -174,7 +174,13 @@ namespace Pacman.GameEngine
                 if (Parent.Parent.Pacman != null && HitTestWith(Parent.Parent.Pacman))
                 {
                     if (GhostState == GhostState.Scared)
+                    {
+                        // The dead ghost leaves the maze: it gives up its field reservation and
+                        // has nothing more to reserve.
+                        ReservedField = null;
                         Kill();
+                        return;
+                    }
                     else
                         Parent.Parent.Pacman.Kill();
                 }

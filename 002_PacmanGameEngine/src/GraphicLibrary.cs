@@ -59,12 +59,12 @@ namespace Pacman.GameEngine
                 return;
             try
             {
-                // CreateDirectory returns the existing folder or creates it; any load failure
-                // leaves a partly filled or empty library.
+                // CreateDirectory returns the existing folder or creates it; a folder that cannot
+                // be read leaves the library empty or partly filled, and the error is reported.
                 DirectoryInfo dir = Directory.CreateDirectory(_LibrayRootDirectory);
                 LoadFromDir(dir);
             }
-            catch (Exception) { }
+            catch (Exception ex) { Console.WriteLine("Couldn't load the graphic library from folder {0}.\nMESSAGE: {1}", _LibrayRootDirectory, ex.Message); }
         }
 
         private void LoadFromDir(DirectoryInfo dir)
@@ -73,11 +73,21 @@ namespace Pacman.GameEngine
                 LoadFromDir(d);
 
             // Textures are keyed by file name without extension, so equal names in subfolders
-            // overwrite one another; subfolders load before the current folder, so its files take
-            // precedence.
+            // overwrite one another and the replaced texture is disposed; subfolders load before
+            // the current folder, so its files take precedence. A file that cannot be loaded is
+            // reported and skipped, and the others still load.
             foreach (FileInfo file in dir.GetFiles())
                 if (file.Extension.Equals(_GraphicFilesExtension, StringComparison.OrdinalIgnoreCase))
-                    data[Path.GetFileNameWithoutExtension(file.Name)] = Texture.FromFile(_Device, file.FullName, -2, -2, 1, Usage.Dynamic, Format.A8R8G8B8, Pool.Default, Filter.Point, Filter.Point, 0);
+                {
+                    string name = Path.GetFileNameWithoutExtension(file.Name);
+                    try
+                    {
+                        Texture texture = Texture.FromFile(_Device, file.FullName, -2, -2, 1, Usage.Dynamic, Format.A8R8G8B8, Pool.Default, Filter.Point, Filter.Point, 0);
+                        if (data.ContainsKey(name)) data[name].Dispose();
+                        data[name] = texture;
+                    }
+                    catch (Exception ex) { Console.WriteLine("Couldn't load the texture from file {0}.\nMESSAGE: {1}", file.FullName, ex.Message); }
+                }
         }
 
         public bool ResourceExists(string name)

@@ -414,9 +414,10 @@ namespace Pacman.GameEngine
         /// <returns>The coordinates of the field as a <c>Point</c> at the given coordinates or <c>null</c> if the given point is beyond maze boundaries.</returns>
         public Point? CoordsToFieldCoords(int X, int Y)
         {
-            // Derive the rough indexes along the axis, then check for indexes
-            int x = (int)((X - Location.X) / (Zoom * FieldSize.Width));
-            int y = (int)((Y - Location.Y) / (Zoom * FieldSize.Height));
+            // Derive the rough indexes along the axis, rounded down so that points left of or above
+            // the maze give negative ones, then check for indexes
+            int x = (int)Math.Floor((X - Location.X) / (Zoom * FieldSize.Width));
+            int y = (int)Math.Floor((Y - Location.Y) / (Zoom * FieldSize.Height));
 
             Field f = this[x, y];
 

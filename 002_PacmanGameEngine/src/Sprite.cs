@@ -44,7 +44,8 @@ namespace Pacman.GameEngine
                 {
                     // The image and frame sizes are measured once and then cached, so a later
                     // change of counts or texture is not reflected.
-                    this.ImageSize = new Size(graphicLibrary[ResName].GetSurfaceLevel(0).Description.Width, graphicLibrary[ResName].GetSurfaceLevel(0).Description.Height);
+                    using (Surface surface = graphicLibrary[ResName].GetSurfaceLevel(0))
+                        this.ImageSize = new Size(surface.Description.Width, surface.Description.Height);
                 }
                 if (!frameSize.HasValue)
                 {

@@ -180,9 +180,9 @@ namespace SlimDX.Direct3D9
     public enum SwapEffect { Discard = 1 }
     public enum MultisampleType { None }
     public enum RenderState { AlphaBlendEnable, SourceBlend, DestinationBlend }
-    public enum Blend { SourceAlpha = 5, DestinationAlpha = 7 }
+    public enum Blend { SourceAlpha = 5, InverseSourceAlpha = 6, DestinationAlpha = 7 }
     public enum SpriteFlags { None = 0, AlphaBlend = 16 }
-    public enum PrimitiveType { TriangleStrip = 5 }
+    public enum PrimitiveType { TriangleStrip = 5, TriangleFan = 6 }
     [Flags] public enum ClearFlags { Target = 1 }
     public enum Usage { Dynamic = 512 }
     public enum Pool { Default }
@@ -284,9 +284,10 @@ namespace SlimDX.Direct3D9
         }
 
         /// <summary>
-        /// Fills each triangle of the strip in its first vertex's colour. The vertices are read as
-        /// the vertex format lays them out: the transformed position's X and Y first, then the
-        /// diffuse colour after the four position floats.
+        /// Fills each triangle of the strip or fan in its first vertex's colour; a fan's triangles
+        /// all start at the first vertex. The vertices are read as the vertex format lays them
+        /// out: the transformed position's X and Y first, then the diffuse colour after the four
+        /// position floats.
         /// </summary>
         public void DrawUserPrimitives<T>(PrimitiveType primitiveType, int primitiveCount, T[] data) where T : struct
         {
@@ -297,14 +298,15 @@ namespace SlimDX.Direct3D9
                 IntPtr start = pinned.AddrOfPinnedObject();
                 for (int i = 0; i < primitiveCount; i++)
                 {
+                    int first = primitiveType == PrimitiveType.TriangleFan ? 0 : i;
                     PointF[] triangle = new PointF[3];
                     for (int v = 0; v < 3; v++)
                     {
                         float[] xy = new float[2];
-                        Marshal.Copy(start + (i + v) * stride, xy, 0, 2);
+                        Marshal.Copy(start + (v == 0 ? first : i + v) * stride, xy, 0, 2);
                         triangle[v] = new PointF(xy[0], xy[1]);
                     }
-                    int color = (VertexFormat & VertexFormat.Diffuse) != 0 ? Marshal.ReadInt32(start + i * stride + 16) : -1;
+                    int color = (VertexFormat & VertexFormat.Diffuse) != 0 ? Marshal.ReadInt32(start + first * stride + 16) : -1;
                     using (SolidBrush brush = new SolidBrush(Color.FromArgb(color)))
                         Graphics.FillPolygon(brush, triangle);
                 }
@@ -355,9 +357,11 @@ namespace SlimDX.Direct3D9
         public int Height;
     }
 
-    public class Surface
+    public class Surface : IDisposable
     {
         public SurfaceDescription Description;
+
+        public void Dispose() { }
     }
 
     public class Texture : IDisposable
@@ -457,18 +461,13 @@ namespace SlimDX.Direct3D9
         public void Dispose() { }
     }
 
+    /// <summary>
+    /// Nothing draws text, so the font keeps nothing; the GDI font stays its caller's.
+    /// </summary>
     public class Font : IDisposable
     {
-        private readonly System.Drawing.Font font;
+        public Font(Device device, System.Drawing.Font font) { }
 
-        public Font(Device device, System.Drawing.Font font)
-        {
-            this.font = font;
-        }
-
-        public void Dispose()
-        {
-            font.Dispose();
-        }
+        public void Dispose() { }
     }
 }
