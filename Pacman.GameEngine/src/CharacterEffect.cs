@@ -37,11 +37,11 @@ namespace Pacman.GameEngine
         {
             // The animation plays once; its end event starts the fade.
             loopAnimation = false;
-            AnimationEnding += SpecialEffect_AnimationEnding;
+            AnimationEnding += CharacterEffect_AnimationEnding;
             EffectStart();
         }
 
-        private void SpecialEffect_AnimationEnding(object sender, System.EventArgs e)
+        private void CharacterEffect_AnimationEnding(object sender, System.EventArgs e)
         {
             Fading = true;
         }

@@ -115,11 +115,11 @@ namespace Pacman.GameEngine
         /// </summary>
         protected void TryShiftCharacter(Character c, MovingDirection direction)
         {
-            Field rightField = GetNeighbour(direction);
-            if (rightField != null && rightField.IsTraversableBy(c))
+            Field neighbour = GetNeighbour(direction);
+            if (neighbour != null && neighbour.IsTraversableBy(c))
             {
                 this.RemoveCharacter(c);
-                rightField.AddCharacter(c);
+                neighbour.AddCharacter(c);
                 // Mirrors the offset so the character keeps its screen position: an offset of +8
                 // here becomes -8 in the new field.
                 c.PositionOffset.X = -c.PositionOffset.X;

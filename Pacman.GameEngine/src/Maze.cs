@@ -82,7 +82,7 @@ namespace Pacman.GameEngine
                 // Resizing keeps every existing field that still fits inside the new size and
                 // creates fresh fields for the new cells. Going from 28x31 to 30x31, for example,
                 // keeps columns 0 to 27 and adds columns 28 and 29.
-                Field[,] ff = new Field[value.Width, value.Height];
+                Field[,] newFields = new Field[value.Width, value.Height];
                 for (int x = 0; x < value.Width; x++)
                 {
                     for (int y = 0; y < value.Height; y++)
@@ -90,12 +90,12 @@ namespace Pacman.GameEngine
                         // The existing Fields array is read with the old _MazeSize bounds. For
                         // this reason _MazeSize must be updated only after the new array has been
                         // filled.
-                        if (x < _MazeSize.Width && y < _MazeSize.Height) ff[x, y] = Fields[x, y];
-                        else ff[x, y] = new Field(this, x, y);
+                        if (x < _MazeSize.Width && y < _MazeSize.Height) newFields[x, y] = Fields[x, y];
+                        else newFields[x, y] = new Field(this, x, y);
                     }
                 }
 
-                Fields = ff;
+                Fields = newFields;
                 _MazeSize = value;
             }
         }

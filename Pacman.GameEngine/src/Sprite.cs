@@ -39,7 +39,6 @@ namespace Pacman.GameEngine
                     AnimationStartingEvent(this, new EventArgs());
                 }
 
-                Rectangle left;
                 if (!ImageSize.HasValue)
                 {
                     // The image and frame sizes are measured once and then cached, so a later
@@ -56,9 +55,9 @@ namespace Pacman.GameEngine
                 }
                 if (_Strip >= 0 && _Strip < NumberOfStrips)
                 {
-                    left = new Rectangle((int)(frame * frameSize.Value.Width), (int)(_Strip * frameSize.Value.Height),
+                    Rectangle sourceRectangle = new Rectangle((int)(frame * frameSize.Value.Width), (int)(_Strip * frameSize.Value.Height),
                         (int)frameSize.Value.Width, (int)frameSize.Value.Height);
-                    engine.Sprite.Draw(graphicLibrary[ResName], left, rotationCentar, location, ColorTint);
+                    engine.Sprite.Draw(graphicLibrary[ResName], sourceRectangle, rotationCentar, location, ColorTint);
                 }
 
                 // The end event is raised on every draw while the last frame is shown, not just
