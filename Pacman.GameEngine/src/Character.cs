@@ -61,7 +61,7 @@ namespace Pacman.GameEngine
             }
             if (!NumberOfFrames.HasValue)
             {
-                NumberOfFrames = (int)((float)ImageSize.Value.Width / ((float)ImageSize.Value.Height / (float)NumberOfStrips.Value));
+                NumberOfFrames = (int)(ImageSize.Value.Width / ((float)ImageSize.Value.Height / NumberOfStrips.Value));
             }
             // Draws offset back by one field size in each direction from the given location.
             base.Draw(engine, graphicLibrary, new Vector3(location.X + this.PositionOffset.X - Parent.Parent.FieldSize.Width, location.Y + this.PositionOffset.Y - Parent.Parent.FieldSize.Height, location.Z));
@@ -144,7 +144,7 @@ namespace Pacman.GameEngine
 
         #region Properties
 
-        protected MovingDirection _MovingDirection = 0;
+        protected MovingDirection _MovingDirection = MovingDirection.Stopped;
         public virtual MovingDirection MovingDirection      // Direction, in which character is currently moving.
         {
             get { return _MovingDirection; }

@@ -43,7 +43,7 @@ namespace Pacman.GameEngine
             GraphicLibrary.Device = engine.GraphicDevice;
             // Fits the maze height into the vertical resolution with 20 pixels of margin. At 600
             // pixels high and a 290 unit maze: zoom is 2.
-            Maze.Zoom = (float)(Engine.CurrentResolution.Y - 20) / Maze.ActualBounds.Height;
+            Maze.Zoom = (Engine.CurrentResolution.Y - 20) / Maze.ActualBounds.Height;
         }
 
         private void Engine_StartingRender(DirectXEngine engine, ref bool cancel)

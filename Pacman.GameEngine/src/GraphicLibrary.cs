@@ -42,7 +42,7 @@ namespace Pacman.GameEngine
         protected string _GraphicFilesExtension = ".png";
 
         public GraphicLibrary() : this(Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), Game.DefaultGraphicLibraryDirectoryName)) { }
-        public GraphicLibrary(string librayRootDirectory) : this(null as Device, librayRootDirectory) { }
+        public GraphicLibrary(string librayRootDirectory) : this(null, librayRootDirectory) { }
         public GraphicLibrary(Device device) : this(device, Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), Game.DefaultGraphicLibraryDirectoryName)) { }
         /// <summary>
         /// Device is assigned last through its setter so the load runs after the root folder is

@@ -50,8 +50,8 @@ namespace Pacman.GameEngine
                 {
                     // A 120 by 60 sheet with 6 frames and 3 strips gives 20 by 20 frames.
                     this.frameSize = new SizeF(
-                        (float)ImageSize.Value.Width / (float)NumberOfFrames.Value,
-                        (float)ImageSize.Value.Height / (float)NumberOfStrips.Value);
+                        (float)ImageSize.Value.Width / NumberOfFrames.Value,
+                        (float)ImageSize.Value.Height / NumberOfStrips.Value);
                 }
                 if (_Strip >= 0 && _Strip < NumberOfStrips)
                 {
